@@ -351,6 +351,7 @@ namespace NORSARA {
                 ProjectData.SetProjectError(ex);
                 Exception myex = ex;
                 Interaction.MsgBox("Unexpected Error - (Unable to download file!)", Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
+                anyerrors = 1.0;
                 finished();
                 ProjectData.ClearProjectError();
             }
