@@ -328,7 +328,12 @@ namespace NORSARA {
             downloadProgressLabel.Text = "Ready...";
             downloadProgressBar.Value = 0;
 
-            log("File " + currentfile + " was updated successfully");
+            if (e.Error != null | e.Cancelled) {
+                anyerrors = 1.0;
+                log("File " + currentfile + " could not be updated");
+            } else {
+                log("File " + currentfile + " was updated successfully");
+            }
             downloadindex++;
 
             if (downloadindex == total) {

@@ -52,6 +52,15 @@ namespace NORSARA.Tests {
         }
 
         [Fact]
+        public void UpdateWithAFileThatCannotBeDownloadedIsPartial() {
+            File.WriteAllText(Path.Combine(dir, "update.txt"), "list\n2.5\nmissing.txt\na.txt\n");
+            var (boxes, relaunched) = Run("1.0", "update.txt", appexe, history, baseurl);
+            Assert.Equal(new[] { "Updater Completed..." }, boxes);
+            Assert.Equal("2.5", relaunched);
+            Assert.Equal(new[] { "********** Attempted update to version 2.5 **********", "File missing.txt could not be updated", "File a.txt was updated successfully" }, History());
+        }
+
+        [Fact]
         public void RestoreLastPutsTheLastBackupBack() {
             Update();
             var (boxes, relaunched) = Run("2.5", "RESTORE LAST", appexe, history);
