@@ -116,9 +116,9 @@ namespace NORSARA {
 
                     var dir = new DirectoryInfo(path + "restore\\");
                     FileInfo[] myfiles;
-                    myfiles = dir.GetFiles();
+                    myfiles = dir.GetFiles("*", SearchOption.AllDirectories);
                     foreach (var filez in myfiles) {
-                        string filename = filez.Name;
+                        string filename = filez.FullName.Substring(dir.FullName.Length);
                         if (File.Exists(path + filename)) {
                             File.Delete(path + filename);
                         }
@@ -205,7 +205,8 @@ namespace NORSARA {
                 currentfile = getfilename(Conversions.ToString(fileslist[(int)Math.Round(downloadindex)]));
                 string output = makeoutput(Conversions.ToString(fileslist[(int)Math.Round(downloadindex)]));
                 if (File.Exists(outputpath + outputdir + currentfile)) {
-                    File.Copy(outputpath + outputdir + currentfile, outputpath + "restore\\" + currentfile, true);
+                    Directory.CreateDirectory(outputpath + "restore\\" + outputdir);
+                    File.Copy(outputpath + outputdir + currentfile, outputpath + "restore\\" + outputdir + currentfile, true);
                 }
 
                 downloadProgressLabel.Text = "Downloading File:  " + currentfile + " (" + (downloadindex + 1.0).ToString() + " of " + total + ")";
@@ -347,7 +348,8 @@ namespace NORSARA {
 
                 currentfile = getfilename(Conversions.ToString(fileslist[(int)Math.Round(downloadindex)]));
                 if (File.Exists(outputpath + outputdir + currentfile)) {
-                    File.Copy(outputpath + outputdir + currentfile, outputpath + "restore\\" + currentfile, true);
+                    Directory.CreateDirectory(outputpath + "restore\\" + outputdir);
+                    File.Copy(outputpath + outputdir + currentfile, outputpath + "restore\\" + outputdir + currentfile, true);
                 }
 
                 downloadProgressLabel.Text = "Downloading File:  " + currentfile + " (" + (downloadindex + 1.0).ToString() + " of " + total + ")";

@@ -62,12 +62,15 @@ namespace NORSARA.Tests {
 
         [Fact]
         public void RestoreLastPutsTheLastBackupBack() {
+            File.WriteAllText(Path.Combine(app, "plugins", "b.txt"), "old b");
             Update();
             var (boxes, relaunched) = Run("2.5", "RESTORE LAST", appexe, history);
             Assert.Equal(new[] { "Update Rollback" }, boxes);
             Assert.Equal("1.0", relaunched);
             Assert.Equal("old a", Read("app/a.txt"));
-            Assert.Equal(new[] { "********** Attempted to restore to version 1.0 **********", "File a.txt was restored" }, History().Skip(3));
+            Assert.Equal("old b", Read("app/plugins/b.txt"));
+            Assert.False(File.Exists(Path.Combine(app, "b.txt")));
+            Assert.Equal(new[] { "********** Attempted to restore to version 1.0 **********", "File a.txt was restored", "File plugins/b.txt was restored" }, History().Skip(3).Order(StringComparer.Ordinal));
         }
 
         [Theory]
