@@ -226,6 +226,7 @@ namespace NORSARA {
             var updated = "";
             if (anyerrors == 2.0) {
                 Interaction.MsgBox("Updater did not update any files!  Please try again later or contact support@updater.example", Microsoft.VisualBasic.MsgBoxStyle.Critical, "Updater Completed...");
+                version = 0M;
             } else {
                 var icon = Microsoft.VisualBasic.MsgBoxStyle.Information;
                 string message;
