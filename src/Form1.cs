@@ -170,11 +170,11 @@ namespace NORSARA {
                 version = Conversions.ToDecimal(sr.ReadLine());
                 while (!sr.EndOfStream) {
                     data = sr.ReadLine();
-                    if (!data.Contains("http://") && Operators.CompareString(urlpath, "", false) != 0) {
+                    if (!data.Contains("http://") && !data.Contains("https://") && Operators.CompareString(urlpath, "", false) != 0) {
                         data = urlpath + data;
                     }
 
-                    if (data.Contains("http://")) {
+                    if (data.Contains("http://") | data.Contains("https://")) {
                         fileslist.Add(data);
                     }
                 }
@@ -300,7 +300,7 @@ namespace NORSARA {
             }
 
             string result;
-            if (path.Contains("http://") | path.Contains("www.")) {
+            if (path.Contains("http://") | path.Contains("https://") | path.Contains("www.")) {
                 result = Path.GetFileName(path);
             } else {
                 result = path;

@@ -102,7 +102,7 @@ namespace NORSARA.Tests {
         [InlineData(null, 5, "")]                        // the update file does not exist
         [InlineData("list\n2.5\na.txt\n", 2, null)]      // fewer than three arguments: no application to start
         [InlineData("list\nnew\na.txt\n", 5, "")]        // the version line is no number
-        [InlineData("list\n2.5\na.txt\nb.txt\n", 4, "")] // no line makes an http:// URL without a base URL
+        [InlineData("list\n2.5\na.txt\nb.txt\n", 4, "")] // no line makes an http(s):// URL without a base URL
         [InlineData("list\n2.5\na.txt||..\n", 5, "")]    // the first file's folder leads out of the application's folder
         public void CheckedMistakesUpdateNothing(string list, int argcount, string version) {
             if (list != null) {
