@@ -66,8 +66,7 @@ namespace NORSARA {
                 }
             } catch (Exception ex) {
                 ProjectData.SetProjectError(ex);
-                Exception myex = ex;
-                Interaction.MsgBox("Unexpected Error - (Communication Error)\r\n" + myex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
+                Interaction.MsgBox("Unexpected Error - (Communication Error)\r\n" + ex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
                 anyerrors = 2.0;
                 finished();
                 ProjectData.ClearProjectError();
@@ -115,8 +114,7 @@ namespace NORSARA {
                     log("********** Attempted to restore to version " + version + " **********");
 
                     var dir = new DirectoryInfo(path + "restore\\");
-                    FileInfo[] myfiles;
-                    myfiles = dir.GetFiles("*", SearchOption.AllDirectories);
+                    FileInfo[] myfiles = dir.GetFiles("*", SearchOption.AllDirectories);
                     foreach (var filez in myfiles) {
                         string filename = filez.FullName.Substring(dir.FullName.Length);
                         if (File.Exists(path + filename)) {
@@ -130,7 +128,6 @@ namespace NORSARA {
                     }
                 } catch (Exception ex) {
                     ProjectData.SetProjectError(ex);
-                    Exception myex = ex;
                     anyerrors = true;
                     ProjectData.ClearProjectError();
                 }
@@ -180,8 +177,7 @@ namespace NORSARA {
                 }
             } catch (Exception ex) {
                 ProjectData.SetProjectError(ex);
-                Exception myex = ex;
-                Interaction.MsgBox("Unexpected Error - (Unable to read from update file!)\r\n" + myex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
+                Interaction.MsgBox("Unexpected Error - (Unable to read from update file!)\r\n" + ex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
                 sr.Close();
                 anyerrors = 2.0;
                 finished();
@@ -213,8 +209,7 @@ namespace NORSARA {
                 filedownload.DownloadFileAsync(geturl(Conversions.ToString(fileslist[(int)Math.Round(downloadindex)])), output);
             } catch (Exception ex) {
                 ProjectData.SetProjectError(ex);
-                Exception myex = ex;
-                Interaction.MsgBox("Unexpected Error - (Unable to download file!) - " + myex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
+                Interaction.MsgBox("Unexpected Error - (Unable to download file!) - " + ex.Message, Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
                 anyerrors = 2.0;
                 finished();
                 ProjectData.ClearProjectError();
@@ -238,14 +233,12 @@ namespace NORSARA {
                     icon = Microsoft.VisualBasic.MsgBoxStyle.Information;
                 }
 
-                string thisfile = "";
                 StreamWriter sw = new StreamWriter(outputpath + "restore\\restore.log", false);
                 sw.WriteLine(oldversion.ToString());
                 sw.Close();
 
                 for (int i = 0; i <= fileslist.Count - 1; i++) {
-                    thisfile = getfilename(Conversions.ToString(fileslist[i]));
-                    updated = updated + thisfile + "\r\n";
+                    updated = updated + getfilename(Conversions.ToString(fileslist[i])) + "\r\n";
                 }
 
                 Interaction.MsgBox(message + "The following files were updated:\r\n\r\n" + updated + "\r\n\r\n", icon, "Updater Completed...");
@@ -267,8 +260,7 @@ namespace NORSARA {
                 url = url.Substring(0, url.IndexOf("||"));
             }
 
-            Uri thefilepath = new Uri(url);
-            return thefilepath;
+            return new Uri(url);
         }
 
         private string makeoutput(string path) {
@@ -357,7 +349,6 @@ namespace NORSARA {
                 filedownload.DownloadFileAsync(geturl(Conversions.ToString(fileslist[(int)Math.Round(downloadindex)])), output);
             } catch (Exception ex) {
                 ProjectData.SetProjectError(ex);
-                Exception myex = ex;
                 Interaction.MsgBox("Unexpected Error - (Unable to download file!)", Microsoft.VisualBasic.MsgBoxStyle.Critical, null);
                 anyerrors = 1.0;
                 finished();
