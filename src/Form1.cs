@@ -47,10 +47,10 @@ namespace NORSARA {
 
             try {
                 oldversion = Conversions.ToDecimal(NORSARA.My.MyProject.Application.CommandLineArgs[0]);
-                filepath = Conversions.ToString(NORSARA.My.MyProject.Application.CommandLineArgs[1]);
-                exepath = Conversions.ToString(NORSARA.My.MyProject.Application.CommandLineArgs[2]);
+                filepath = NORSARA.My.MyProject.Application.CommandLineArgs[1];
+                exepath = NORSARA.My.MyProject.Application.CommandLineArgs[2];
                 if (numberkeys > 3) {
-                    history = Conversions.ToString(NORSARA.My.MyProject.Application.CommandLineArgs[3]);
+                    history = NORSARA.My.MyProject.Application.CommandLineArgs[3];
                     if (!File.Exists(history)) {
                         File.Create(history).Close();
                     }
@@ -62,7 +62,7 @@ namespace NORSARA {
                 }
 
                 if (numberkeys > 4) {
-                    urlpath = Conversions.ToString(NORSARA.My.MyProject.Application.CommandLineArgs[4]);
+                    urlpath = NORSARA.My.MyProject.Application.CommandLineArgs[4];
                 }
             } catch (Exception ex) {
                 ProjectData.SetProjectError(ex);
