@@ -307,13 +307,13 @@ namespace NORSARA {
             }
 
             downloadProgressLabel.Text = "Downloading File (" + (downloadindex + 1.0).ToString() + " of " + total + ").\r\nFilename: " + currentfile + " (" + e.ProgressPercentage.ToString() + "%)\r\nFile Size: " + (e.TotalBytesToReceive / 1000.0).ToString() + "KB";
-            downloadProgressBar.Value = (int)Math.Round(Math.Round(downloadProgressBar.Maximum * e.ProgressPercentage / 100.0));
+            downloadProgressBar.Value = (int)Math.Round(downloadProgressBar.Maximum * e.ProgressPercentage / 100.0);
             this.Refresh();
         }
 
         private void filedownload_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
             downloadProgressLabel.Text = "Download successful.";
-            downloadProgressBar.Value = 100;
+            downloadProgressBar.Value = downloadProgressBar.Maximum;
             this.Refresh();
 
             filedownload.Dispose();
