@@ -107,17 +107,17 @@ namespace NORSARA {
             }
             [System.Diagnostics.DebuggerNonUserCode, System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set {
-                System.ComponentModel.AsyncCompletedEventHandler obj = new System.ComponentModel.AsyncCompletedEventHandler(filedownload_DownloadFileCompleted);
-                DownloadProgressChangedEventHandler obj2 = new DownloadProgressChangedEventHandler(filedownload_DownloadProgressChanged);
+                System.ComponentModel.AsyncCompletedEventHandler completedhandler = new System.ComponentModel.AsyncCompletedEventHandler(filedownload_DownloadFileCompleted);
+                DownloadProgressChangedEventHandler progresshandler = new DownloadProgressChangedEventHandler(filedownload_DownloadProgressChanged);
                 if (_filedownload != null) {
-                    _filedownload.DownloadFileCompleted -= obj;
-                    _filedownload.DownloadProgressChanged -= obj2;
+                    _filedownload.DownloadFileCompleted -= completedhandler;
+                    _filedownload.DownloadProgressChanged -= progresshandler;
                 }
 
                 _filedownload = value;
                 if (_filedownload != null) {
-                    _filedownload.DownloadFileCompleted += obj;
-                    _filedownload.DownloadProgressChanged += obj2;
+                    _filedownload.DownloadFileCompleted += completedhandler;
+                    _filedownload.DownloadProgressChanged += progresshandler;
                 }
             }
         }
