@@ -14,7 +14,7 @@ namespace NORSARA.My {
     internal sealed partial class MySettings : global::System.Configuration.ApplicationSettingsBase {
         private static bool addedHandler;
 
-        private static object addedHandlerLockObject = RuntimeHelpers.GetObjectValue(new object());
+        private static object addedHandlerLockObject = new object();
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
